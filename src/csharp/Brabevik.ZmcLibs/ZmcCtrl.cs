@@ -22,6 +22,15 @@ namespace Brabevik.ZmcLibs
             GC.SuppressFinalize(this);
         }
 
+        protected virtual void Dispose(bool disposing)
+        {
+            if (!_disposed && this.Handle != IntPtr.Zero)
+            {
+                Close();
+            }
+            _disposed = true;
+        }
+
         /// <summary>
         /// <para>功能</para>
         /// <para>执行在线命令，返回命令的输出。</para>
@@ -633,9 +642,9 @@ namespace Brabevik.ZmcLibs
             var controllerId = new System.Text.StringBuilder();
             return Zmcaux.ZAux_GetControllerInfo(Handle, softType, softVersion, controllerId)
                 .ToZmcResult((nameof(GetControllerInfo)), () => new ZmcControllerInfo(
-                    softType: softType.ToString(),
-                    softVersion: softVersion.ToString(),
-                    controllerId: controllerId.ToString()
+                    SoftType: softType.ToString(),
+                    SoftVersion: softVersion.ToString(),
+                    ControllerId: controllerId.ToString()
                 ));
         }
 
@@ -646,12 +655,12 @@ namespace Brabevik.ZmcLibs
             Byte[] maxIOs = new byte[4];
             return Zmcaux.ZAux_GetSysSpecification(Handle, ref maxVirtuAxises, ref maxMotors, maxIOs)
                 .ToZmcResult(nameof(GetSysSpecification), () => new ZmcSysSpec(
-                    MaxVirtuAxises: maxVirtuAxises,
+                    MaxVirtAxises: maxVirtuAxises,
                     MaxMotors: maxMotors,
-                    MaxInputs: maxIOs[0],
-                    MaxOutputs: maxIOs[1],
-                    MaxAInputs: maxIOs[2],
-                    MaxAOutputs: maxIOs[3]
+                    MaxIns: maxIOs[0],
+                    MaxOuts: maxIOs[1],
+                    MaxADs: maxIOs[2],
+                    MaxDAs: maxIOs[3]
                     ));
         }
 
@@ -974,7 +983,7 @@ namespace Brabevik.ZmcLibs
                 fixed (ushort* buf = &buffer.GetPinnableReference())
                 {
                     var ret = Zmcaux.ZAux_Modbus_Get4x(this.Handle, start, num, buf);
-                    var readnum = num;
+                    Int32 readnum = num;
                     return ret.ToZmcResult(nameof(Modbus_Get4x), readnum);
                 }
             }
