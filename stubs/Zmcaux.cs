@@ -137,8 +137,9 @@ namespace cszmcaux
             /// <summary>Runs <c>NAME(i)=value</c>, or <c>?NAME(i)[,NAME(i)…]</c> writing the values to the response.</summary>
             public void Command(string command, StringBuilder response)
             {
-                var query = command.TrimStart().StartsWith('?');
-                var terms = (query ? command.TrimStart()[1..].Split(',') : new[] { command }).Select(t => Term.Match(t)).ToList();
+                var text = command.TrimStart();
+                var query = text.StartsWith('?');
+                var terms = (query ? text[1..].Split(',') : new[] { text }).Select(t => Term.Match(t)).ToList();
                 Need(terms.All(m => m.Success && m.Groups[3].Success != query), ErrCommand);
                 foreach (var m in terms)
                 {
@@ -237,7 +238,7 @@ namespace cszmcaux
 
         private static Int32 GetP(IntPtr handle, string name, Int32 axis, ref Int32 value) => Get(handle, c => (Int32)c.Param(axis, name), ref value);
 
-        private static Int32 Stop(IntPtr handle, Int32 count, Int32* axes, Int32 mode)
+        private static Int32 Stop(IntPtr handle, Int32 count, Int32* axes)
         {
             var list = new Span<Int32>(axes, count).ToArray();
             return Run(handle, c =>
@@ -457,9 +458,9 @@ namespace cszmcaux
             c.Axes[iaxis]["MTYPE"] = idir > 0 ? 10 : 11;
         }));
 
-        public static Int32 ZAux_Direct_Single_Cancel(IntPtr handle, Int32 iaxis, Int32 imode) => Stop(handle, 1, &iaxis, imode);
+        public static Int32 ZAux_Direct_Single_Cancel(IntPtr handle, Int32 iaxis, Int32 imode) => Stop(handle, 1, &iaxis);
 
-        public static Int32 ZAux_Direct_CancelAxisList(IntPtr handle, Int32 imaxaxises, Int32* piAxislist, Int32 imode) => Stop(handle, imaxaxises, piAxislist, imode);
+        public static Int32 ZAux_Direct_CancelAxisList(IntPtr handle, Int32 imaxaxises, Int32* piAxislist, Int32 imode) => Stop(handle, imaxaxises, piAxislist);
 
         public static Int32 ZAux_Direct_Rapidstop(IntPtr handle, Int32 imode) =>
             Run(handle, c => Enumerable.Range(0, MaxAxes).ToList().ForEach(c.Stop));
