@@ -33,7 +33,7 @@ namespace Brabevik.ZmcLibs{
     public static class ZmcCtrlExt{
         public static FSharpResult<ValueTuple, ZmcErr> DirectCommand(this ZmcCtrl ctrl, string pszCmd, string proc = null){
             var lastResult = cszmcaux.Zmcaux.ZAux_DirectCommand(ctrl.Handle, pszCmd, null,0U);
-            var procName = string.IsNullOrEmpty(proc) ? "DirectCommand" : proc;
+            var procName = string.IsNullOrEmpty(proc) ? nameof(DirectCommand) : proc;
 
             return FSharpResultExt.ZmcRes(lastResult, procName);
         }

@@ -42,7 +42,7 @@ namespace Brabevik.ZmcLibs
         {
             var sb = new System.Text.StringBuilder((int)resplength);
             var ret = Zmcaux.ZAux_Execute(this.Handle, pszCmd, sb, resplength);
-            return ret.ToZmcResult((nameof(this.Execute)), sb.ToString());
+            return ret.ToZmcResult(nameof(this.Execute), sb.ToString());
         }
 
 
@@ -50,7 +50,7 @@ namespace Brabevik.ZmcLibs
         {
             var sb = new System.Text.StringBuilder((int)resplength);
             var ret = Zmcaux.ZAux_DirectCommand(this.Handle, pszCmd, sb, resplength);
-            return ret.ToZmcResult((nameof(this.DirectCommand)), sb.ToString());
+            return ret.ToZmcResult(nameof(this.DirectCommand), sb.ToString());
         }
 
 
@@ -71,7 +71,7 @@ namespace Brabevik.ZmcLibs
             else
             {
                 this.Handle = newHandle;
-                return FSharpResult<ValueTuple, ZmcErr>.NewOk((default));
+                return FSharpResult<ValueTuple, ZmcErr>.NewOk(default);
 
             }
         }
@@ -86,7 +86,7 @@ namespace Brabevik.ZmcLibs
             if (ret == 0)
             {
                 this.Handle = IntPtr.Zero;
-                return FSharpResult<ValueTuple, ZmcErr>.NewOk((default));
+                return FSharpResult<ValueTuple, ZmcErr>.NewOk(default);
             }
             else
             {
@@ -307,7 +307,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<float, ZmcErr> DirectGetParam(string sParam, Int32 axis)
         {
             float value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetParam(Handle, sParam, axis, ref value).ToZmcResult((nameof(DirectGetParam)), value);
+            return Zmcaux.ZAux_Direct_GetParam(Handle, sParam, axis, ref value).ToZmcResult(nameof(DirectGetParam), value);
         }
 
 
@@ -320,7 +320,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetSpeed(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetSpeed(this.Handle, axis, ref value).ToZmcResult((nameof(GetSpeed)), value);
+            return Zmcaux.ZAux_Direct_GetSpeed(this.Handle, axis, ref value).ToZmcResult(nameof(GetSpeed), value);
         }
 
 
@@ -332,7 +332,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetCreep(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetCreep(this.Handle, axis, ref value).ToZmcResult((nameof(GetCreep)), value);
+            return Zmcaux.ZAux_Direct_GetCreep(this.Handle, axis, ref value).ToZmcResult(nameof(GetCreep), value);
         }
 
 
@@ -344,7 +344,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetSramp(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetSramp(this.Handle, axis, ref value).ToZmcResult((nameof(GetSramp)), value);
+            return Zmcaux.ZAux_Direct_GetSramp(this.Handle, axis, ref value).ToZmcResult(nameof(GetSramp), value);
         }
 
 
@@ -356,7 +356,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetUnits(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetUnits(this.Handle, axis, ref value).ToZmcResult((nameof(GetUnits)), value);
+            return Zmcaux.ZAux_Direct_GetUnits(this.Handle, axis, ref value).ToZmcResult(nameof(GetUnits), value);
         }
 
 
@@ -368,7 +368,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetAccel(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetAccel(this.Handle, axis, ref value).ToZmcResult((nameof(GetAccel)), value);
+            return Zmcaux.ZAux_Direct_GetAccel(this.Handle, axis, ref value).ToZmcResult(nameof(GetAccel), value);
         }
 
 
@@ -380,7 +380,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetDecel(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetDecel(this.Handle, axis, ref value).ToZmcResult((nameof(GetDecel)), value);
+            return Zmcaux.ZAux_Direct_GetDecel(this.Handle, axis, ref value).ToZmcResult(nameof(GetDecel), value);
         }
 
         public FSharpResult<ValueTuple, ZmcErr> SetFastDec(Int32 axis, Single value)
@@ -391,7 +391,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetFastDec(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetFastDec(this.Handle, axis, ref value).ToZmcResult((nameof(GetFastDec)), value);
+            return Zmcaux.ZAux_Direct_GetFastDec(this.Handle, axis, ref value).ToZmcResult(nameof(GetFastDec), value);
         }
 
 
@@ -403,7 +403,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetLspeed(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetLspeed(this.Handle, axis, ref value).ToZmcResult((nameof(GetLspeed)), value);
+            return Zmcaux.ZAux_Direct_GetLspeed(this.Handle, axis, ref value).ToZmcResult(nameof(GetLspeed), value);
         }
 
 
@@ -416,7 +416,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetDpos(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetDpos(this.Handle, axis, ref value).ToZmcResult((nameof(GetDpos)), value);
+            return Zmcaux.ZAux_Direct_GetDpos(this.Handle, axis, ref value).ToZmcResult(nameof(GetDpos), value);
         }
 
 
@@ -429,7 +429,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetMpos(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetMpos(this.Handle, axis, ref value).ToZmcResult((nameof(GetMpos)), value);
+            return Zmcaux.ZAux_Direct_GetMpos(this.Handle, axis, ref value).ToZmcResult(nameof(GetMpos), value);
         }
 
 
@@ -441,7 +441,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetOffpos(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetOffpos(this.Handle, axis, ref value).ToZmcResult((nameof(GetOffpos)), value);
+            return Zmcaux.ZAux_Direct_GetOffpos(this.Handle, axis, ref value).ToZmcResult(nameof(GetOffpos), value);
         }
 
 
@@ -454,21 +454,21 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Int32, ZmcErr> GetAtype(Int32 axis)
         {
             Int32 value = 0;
-            return Zmcaux.ZAux_Direct_GetAtype(this.Handle, axis, ref value).ToZmcResult((nameof(GetAtype)), value);
+            return Zmcaux.ZAux_Direct_GetAtype(this.Handle, axis, ref value).ToZmcResult(nameof(GetAtype), value);
         }
 
 
         public FSharpResult<Int32, ZmcErr> GetMtype(Int32 axis)
         {
             Int32 value = 0;
-            return Zmcaux.ZAux_Direct_GetMtype(this.Handle, axis, ref value).ToZmcResult((nameof(GetMtype)), value);
+            return Zmcaux.ZAux_Direct_GetMtype(this.Handle, axis, ref value).ToZmcResult(nameof(GetMtype), value);
         }
 
 
         public FSharpResult<Int32, ZmcErr> GetNtype(Int32 axis)
         {
             Int32 value = 0;
-            return Zmcaux.ZAux_Direct_GetNtype(this.Handle, axis, ref value).ToZmcResult((nameof(GetNtype)), value);
+            return Zmcaux.ZAux_Direct_GetNtype(this.Handle, axis, ref value).ToZmcResult(nameof(GetNtype), value);
         }
 
         public FSharpResult<ValueTuple, ZmcErr> SetInvertStep(Int32 axis, Int32 value)
@@ -479,19 +479,19 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Int32, ZmcErr> GetInvertStep(Int32 axis)
         {
             Int32 value = 0;
-            return Zmcaux.ZAux_Direct_GetInvertStep(this.Handle, axis, ref value).ToZmcResult((nameof(GetInvertStep)), value);
+            return Zmcaux.ZAux_Direct_GetInvertStep(this.Handle, axis, ref value).ToZmcResult(nameof(GetInvertStep), value);
         }
 
         public FSharpResult<Int32, ZmcErr> GetAxisStatus(Int32 axis)
         {
             Int32 value = 0;
-            return Zmcaux.ZAux_Direct_GetAxisStatus(this.Handle, axis, ref value).ToZmcResult((nameof(GetAxisStatus)), value);
+            return Zmcaux.ZAux_Direct_GetAxisStatus(this.Handle, axis, ref value).ToZmcResult(nameof(GetAxisStatus), value);
         }
 
         public FSharpResult<bool, ZmcErr> GetIfIdle(Int32 axis)
         {
             Int32 value = 0;
-            return Zmcaux.ZAux_Direct_GetIfIdle(this.Handle, axis, ref value).ToZmcResult((nameof(GetIfIdle)), value != 0);
+            return Zmcaux.ZAux_Direct_GetIfIdle(this.Handle, axis, ref value).ToZmcResult(nameof(GetIfIdle), value != 0);
         }
 
 
@@ -503,7 +503,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Int32, ZmcErr> GetFwdIn(Int32 axis)
         {
             Int32 value = 0;
-            return Zmcaux.ZAux_Direct_GetFwdIn(this.Handle, axis, ref value).ToZmcResult((nameof(GetFwdIn)), value);
+            return Zmcaux.ZAux_Direct_GetFwdIn(this.Handle, axis, ref value).ToZmcResult(nameof(GetFwdIn), value);
         }
 
 
@@ -515,7 +515,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Int32, ZmcErr> GetRevIn(Int32 axis)
         {
             Int32 value = 0;
-            return Zmcaux.ZAux_Direct_GetRevIn(this.Handle, axis, ref value).ToZmcResult((nameof(GetRevIn)), value);
+            return Zmcaux.ZAux_Direct_GetRevIn(this.Handle, axis, ref value).ToZmcResult(nameof(GetRevIn), value);
         }
 
 
@@ -527,7 +527,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetFsLimit(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetFsLimit(this.Handle, axis, ref value).ToZmcResult((nameof(GetFsLimit)), value);
+            return Zmcaux.ZAux_Direct_GetFsLimit(this.Handle, axis, ref value).ToZmcResult(nameof(GetFsLimit), value);
         }
 
 
@@ -539,7 +539,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Single, ZmcErr> GetRsLimit(Int32 axis)
         {
             Single value = 0.0f;
-            return Zmcaux.ZAux_Direct_GetRsLimit(this.Handle, axis, ref value).ToZmcResult((nameof(GetRsLimit)), value);
+            return Zmcaux.ZAux_Direct_GetRsLimit(this.Handle, axis, ref value).ToZmcResult(nameof(GetRsLimit), value);
         }
 
 
@@ -551,7 +551,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Int32, ZmcErr> GetAlmIn(Int32 axis)
         {
             Int32 value = -1;
-            return Zmcaux.ZAux_Direct_GetAlmIn(this.Handle, axis, ref value).ToZmcResult((nameof(GetAlmIn)), value);
+            return Zmcaux.ZAux_Direct_GetAlmIn(this.Handle, axis, ref value).ToZmcResult(nameof(GetAlmIn), value);
         }
 
 
@@ -574,7 +574,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Int32, ZmcErr> GetDatumIn(Int32 axis)
         {
             Int32 value = -1;
-            return Zmcaux.ZAux_Direct_GetDatumIn(this.Handle, axis, ref value).ToZmcResult((nameof(GetDatumIn)), value);
+            return Zmcaux.ZAux_Direct_GetDatumIn(this.Handle, axis, ref value).ToZmcResult(nameof(GetDatumIn), value);
         }
 
         public FSharpResult<ValueTuple, ZmcErr> Single_Datum(Int32 axis, Int32 mode)
@@ -585,7 +585,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<bool, ZmcErr> GetHomeStatus(Int32 axis)
         {
             UInt32 value = default;
-            return Zmcaux.ZAux_Direct_GetHomeStatus(this.Handle, axis, ref value).ToZmcResult((nameof(GetHomeStatus)), value != 0);
+            return Zmcaux.ZAux_Direct_GetHomeStatus(this.Handle, axis, ref value).ToZmcResult(nameof(GetHomeStatus), value != 0);
         }
 
 
@@ -608,7 +608,7 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Int32, ZmcErr> GetAxisAddress(Int32 axis)
         {
             Int32 value = -1;
-            return Zmcaux.ZAux_Direct_GetAxisAddress(this.Handle, axis, ref value).ToZmcResult((nameof(GetAxisAddress)), value);
+            return Zmcaux.ZAux_Direct_GetAxisAddress(this.Handle, axis, ref value).ToZmcResult(nameof(GetAxisAddress), value);
         }
 
 
@@ -620,13 +620,13 @@ namespace Brabevik.ZmcLibs
         public FSharpResult<Int32, ZmcErr> BusCmd_GetDriveTorque(uint axis)
         {
             Int32 value = -1;
-            return Zmcaux.ZAux_BusCmd_GetDriveTorque(this.Handle, axis, ref value).ToZmcResult((nameof(BusCmd_GetDriveTorque)), value);
+            return Zmcaux.ZAux_BusCmd_GetDriveTorque(this.Handle, axis, ref value).ToZmcResult(nameof(BusCmd_GetDriveTorque), value);
         }
 
         public FSharpResult<bool, ZmcErr> BusCmd_GetHomeStatus(uint axis)
         {
             UInt32 value = default;
-            return Zmcaux.ZAux_BusCmd_GetHomeStatus(this.Handle, axis, ref value).ToZmcResult((nameof(BusCmd_GetHomeStatus)), value != 0);
+            return Zmcaux.ZAux_BusCmd_GetHomeStatus(this.Handle, axis, ref value).ToZmcResult(nameof(BusCmd_GetHomeStatus), value != 0);
         }
 
         public FSharpResult<ValueTuple, ZmcErr> BusCmd_DriveClear(uint axis, uint mode)
@@ -641,7 +641,7 @@ namespace Brabevik.ZmcLibs
             var softVersion = new System.Text.StringBuilder();
             var controllerId = new System.Text.StringBuilder();
             return Zmcaux.ZAux_GetControllerInfo(Handle, softType, softVersion, controllerId)
-                .ToZmcResult((nameof(GetControllerInfo)), () => new ZmcControllerInfo(
+                .ToZmcResult(nameof(GetControllerInfo), () => new ZmcControllerInfo(
                     SoftType: softType.ToString(),
                     SoftVersion: softVersion.ToString(),
                     ControllerId: controllerId.ToString()
@@ -879,12 +879,11 @@ namespace Brabevik.ZmcLibs
                 {
                     int idx = i / 8;
                     int bitpos = i % 8;
-                    ref var tmp = ref buffer[idx];
-                    tmp |= (byte)(1 << bitpos);
+                    buffer[idx] |= (byte)(1 << bitpos);
                 }
             }
 
-            return Modbus_Set0x(start, len, buffer); ;
+            return Modbus_Set0x(start, len, buffer);
         }
 
         /// <summary>
@@ -1202,7 +1201,7 @@ namespace Brabevik.ZmcLibs
                 fixed (float* tmpBuf = &buffer.GetPinnableReference())
                 {
                     var ret = Zmcaux.ZAux_Direct_GetTable(Handle, tabstart, num, tmpBuf);
-                    return ret.ToZmcResult((nameof(GetTable)), num);
+                    return ret.ToZmcResult(nameof(GetTable), num);
                 }
             }
 
