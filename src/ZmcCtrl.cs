@@ -650,12 +650,12 @@ namespace Brabevik.ZmcLibs
 
         public FSharpResult<ZmcSysSpec, ZmcErr> GetSysSpecification()
         {
-            UInt16 maxVirtuAxises = default;
+            UInt16 maxVirtAxises = default;
             Byte maxMotors = default;
             Byte[] maxIOs = new byte[4];
-            return Zmcaux.ZAux_GetSysSpecification(Handle, ref maxVirtuAxises, ref maxMotors, maxIOs)
+            return Zmcaux.ZAux_GetSysSpecification(Handle, ref maxVirtAxises, ref maxMotors, maxIOs)
                 .ToZmcResult(nameof(GetSysSpecification), () => new ZmcSysSpec(
-                    MaxVirtAxises: maxVirtuAxises,
+                    MaxVirtAxises: maxVirtAxises,
                     MaxMotors: maxMotors,
                     MaxIns: maxIOs[0],
                     MaxOuts: maxIOs[1],
@@ -923,10 +923,10 @@ namespace Brabevik.ZmcLibs
         {
             var bytesNeeded = (numOfBits + 7) / 8;
             Span<byte> bitfieldBuf = stackalloc byte[bytesNeeded];
-            var nRetNumOfBits = Modbus_Get0x(start, numOfBits, bitfieldBuf);
-            if (nRetNumOfBits.IsError)
+            var bytesRes = Modbus_Get0x(start, numOfBits, bitfieldBuf);
+            if (bytesRes.IsError)
             {
-                return FSharpResult<int, ZmcErr>.NewError(nRetNumOfBits.ErrorValue);
+                return FSharpResult<int, ZmcErr>.NewError(bytesRes.ErrorValue);
             }
             if (buffer.Length < numOfBits)
             {
